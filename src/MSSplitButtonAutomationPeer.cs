@@ -1,0 +1,49 @@
+namespace QuareFen.Wpf.Controls
+{
+    using System.Collections.Generic;
+    using System.Windows;
+    using System.Windows.Automation;
+    using System.Windows.Automation.Peers;
+    using System.Windows.Controls;
+    using System.Windows.Controls.Primitives;
+
+    using Fluent.Automation.Peers;
+
+    internal class MSSplitButtonAutomationPeer : RibbonSplitButtonAutomationPeer
+    {
+        public MSSplitButtonAutomationPeer(MSSplitButton owner)
+            : base(owner)
+        {
+            // The owner is kept with its concrete type so that the template parts exposed
+            // internally by MSSplitButton can be reached.
+            SplitButtonOnwer = owner;
+        }
+
+        private MSSplitButton SplitButtonOnwer { get; }
+
+        /// <summary>
+        /// Exposes the button part and the drop-down border as two separate automation children.
+        /// The list is rebuilt on every call, so a re-applied template is picked up.
+        /// </summary>
+        protected override List<AutomationPeer> GetChildrenCore()
+        {
+            var children = new List<AutomationPeer>();
+
+            if (SplitButtonOnwer.ButtonPart != null)
+            {
+                var peer = CreatePeerForElement(SplitButtonOnwer.ButtonPart);
+                children.Add(peer);
+            }
+
+            if (SplitButtonOnwer.DropDownButtonBorder != null)
+            {
+                // The border is a plain Border with no peer of its own, so a generic
+                // FrameworkElement peer is created for it.
+                var peer = new FrameworkElementAutomationPeer(SplitButtonOnwer.DropDownButtonBorder);
+                children.Add(peer);
+            }
+
+            return children;
+        }
+    }
+}
