@@ -13,6 +13,7 @@ namespace QuareFen.Wpf.Controls
         public InfoPopupView()
         {
             this.InitializeComponent();
+            this.CustomPopupPlacementCallback = this.OnCustomPopupPlacement;
         }
 
         public ImageSource InfoImage

@@ -437,6 +437,8 @@ namespace QuareFen.Wpf.Controls
         public MSColorPalettes()
         {
             this.DefaultStyleKey = typeof(MSColorPalettes);
+            // A click on a swatch of any palette bubbles up to here.
+            this.AddHandler(MSColorPaletteItem.ClickEvent, new RoutedEventHandler(this.OnSelectionWithClick));
         }
 
         #endregion Constructors

@@ -42,7 +42,7 @@ namespace QuareFen.Wpf.Controls
             // Unsubscribed first so the check runs once, not on every reload.
             element.Loaded -= ElementLoaded;
 
-            if (element.ParentOfType<Ribbon>() is null)
+            if (element.ParentOfType<Fluent.Ribbon>() is null)
             {
                 element.SetValue(ToolTipService.PlacementProperty, PlacementMode.MousePoint);
             }

@@ -102,14 +102,14 @@ namespace QuareFen.Wpf.Controls.Behaviors
         }
 
         /// <summary>
-        /// These accessors read and write MaxDropDownWidthProperty, not a separate property.
+        /// The accessors of MaxDropDownWidthProperty, so XAML can set MaxDropDownWidth.
         /// </summary>
-        public static double GetMinWidth(DependencyObject obj)
+        public static double GetMaxDropDownWidth(DependencyObject obj)
         {
             return (double)obj.GetValue(MaxDropDownWidthProperty);
         }
 
-        public static void SetMinWidth(DependencyObject obj, double value)
+        public static void SetMaxDropDownWidth(DependencyObject obj, double value)
         {
             obj.SetValue(MaxDropDownWidthProperty, value);
         }

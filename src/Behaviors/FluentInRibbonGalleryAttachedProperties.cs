@@ -122,7 +122,7 @@ namespace QuareFen.Wpf.Controls.Behaviors
         /// <summary>
         /// Stores the given value in DropDownButtonToolTipDescriptionProperty.
         /// </summary>
-        public static void SetDropDownButtonToolTipDescription(DependencyObject obj, int value)
+        public static void SetDropDownButtonToolTipDescription(DependencyObject obj, string value)
         {
             obj.SetValue(DropDownButtonToolTipDescriptionProperty, value);
         }
