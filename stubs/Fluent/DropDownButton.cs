@@ -1,6 +1,7 @@
 // Stand-in for Fluent.Ribbon's DropDownButton and SplitButton, written from what QuareFen.Wpf.Controls calls:
 // IsDropDownOpen, DropDownOpened, DropDownClosed, DropDownPopup, CanAddToQuickAccessToolBar, the template parts
-// PART_Popup and PART_Button (looked up again by MSSplitButton), OnApplyTemplate and OnCreateAutomationPeer.
+// PART_Popup and PART_Button (looked up again by MSSplitButton), OnApplyTemplate and OnCreateAutomationPeer. Their
+// default templates are in Themes/Generic.xaml.
 using System;
 using System.Windows;
 using System.Windows.Automation.Peers;
@@ -8,6 +9,7 @@ using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
 using System.Windows.Data;
 using System.Windows.Input;
+using System.Windows.Media;
 using Fluent.Automation.Peers;
 
 namespace Fluent
@@ -52,8 +54,9 @@ namespace Fluent
         protected override void OnMouseLeftButtonDown(MouseButtonEventArgs e)
         {
             base.OnMouseLeftButtonDown(e);
-            // Presses inside the open popup belong to its items.
-            if (DropDownPopup?.Child?.IsMouseOver == true) return;
+            // Presses inside the open popup belong to its items; a press outside it that closed it (StaysOpen false)
+            // comes routed from the popup too, not from this control's own visual tree, and is done with.
+            if (DropDownPopup?.Child?.IsMouseOver == true || (e.OriginalSource is Visual source && !IsAncestorOf(source))) return;
             SetCurrentValue(IsDropDownOpenProperty, !IsDropDownOpen);
             e.Handled = true;
         }
@@ -102,6 +105,8 @@ namespace Fluent
                 button.Click += (sender, e) =>
                 {
                     e.Handled = true;
+                    // The button half is a ToggleButton (as in Fluent) but acts as a plain button: it does not stay checked.
+                    (button as ToggleButton)?.SetCurrentValue(ToggleButton.IsCheckedProperty, false);
                     RaiseEvent(new RoutedEventArgs(ClickEvent, this));
                 };
             }
