@@ -1308,7 +1308,7 @@ namespace QuareFen.Wpf.Controls.Popups
         {
             // PositionInfo is created on first use. It carries the cached mouse rectangle and the
             // last window position.
-            if (_positionInfo == null)
+            if (_positionInfo.Instance == null)
             {
                 _positionInfo = new PositionInfo();
             }
