@@ -112,8 +112,10 @@ namespace QuareFen.Wpf.Controls.Animations
                     animation.KeyFrames.Add(new EasingDoubleKeyFrame(move.Value[i + 1], KeyTime.FromTimeSpan(TimeSpan.FromSeconds(move.Value[i])), this.easing));
                 }
 
-                Storyboard.SetTarget(animation, transform);
-                Storyboard.SetTargetProperty(animation, new PropertyPath(move.Key));
+                // The element is the target, not its transform: a begun storyboard works on a frozen copy of its
+                // timelines, which would hold a copy of the transform that nothing draws.
+                Storyboard.SetTarget(animation, this.target);
+                Storyboard.SetTargetProperty(animation, new PropertyPath("(0).(1)", UIElement.RenderTransformProperty, move.Key));
                 storyboard.Children.Add(animation);
             }
 

@@ -19,6 +19,7 @@ namespace QuareFen.Wpf.Controls.ColorPicker
 
         static MSColorPalette()
         {
+            DefaultStyleKeyProperty.OverrideMetadata(typeof(MSColorPalette), new FrameworkPropertyMetadata(typeof(MSColorPalette)));
             var itemsPanel = new ItemsPanelTemplate(new FrameworkElementFactory(typeof(PalettePanel)));
             itemsPanel.Seal();
             ItemsPanelProperty.OverrideMetadata(typeof(MSColorPalette), new FrameworkPropertyMetadata(itemsPanel));

@@ -77,9 +77,9 @@ namespace QuareFen.Wpf.Controls.ColorPicker
                 if (paletteItemPeer == null)
                     continue;
 
-                // This is a reference comparison of the item objects. GetItem returns null for a
-                // peer without a parent palette, so such a peer never matches.
-                if(selectedColor == paletteItemPeer.GetItem())
+                // Compared by value, as a Color is boxed anew wherever it is set. GetItem returns
+                // null for a peer without a parent palette, so such a peer never matches.
+                if(selectedColor.Equals(paletteItemPeer.GetItem()))
                 {
                     // Peers that yield no provider are left out, so the array never holds null
                     // entries.

@@ -25,7 +25,7 @@ namespace QuareFen.Wpf.Controls.ColorPicker
         {
             get
             {
-                return ProviderFromPeer(this);
+                return ProviderFromPeer(UIElementAutomationPeer.CreatePeerForElement(ParentPalette));
             }
         }
 

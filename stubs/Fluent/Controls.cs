@@ -1,10 +1,11 @@
 // Stand-in for Fluent.Ribbon's ToggleButton, MenuItem, ScreenTip, Ribbon, RibbonTabControl, InRibbonGallery and
 // IconPresenter, written from what QuareFen.Wpf.Controls calls: the types themselves (derived from, created, looked
-// up as template parts or ancestors), ScreenTip's Title, Text, Image and IsRibbonAligned, OnApplyTemplate and
-// OnCreateAutomationPeer.
+// up as template parts or ancestors), ScreenTip's Title, Text, Image and IsRibbonAligned, a menu item that closes the
+// drop-downs around it (PopupService), OnApplyTemplate and OnCreateAutomationPeer.
 using System.Windows;
 using System.Windows.Automation.Peers;
 using System.Windows.Controls;
+using System.Windows.Input;
 using System.Windows.Media;
 using Fluent.Automation.Peers;
 
@@ -15,9 +16,35 @@ namespace Fluent
     {
     }
 
-    /// <summary>Ribbon menu item.</summary>
+    /// <summary>
+    /// Ribbon menu item. WPF's MenuItem closes nothing on a click outside a Menu or ContextMenu and opens its submenu
+    /// only under a MenuItem or MenuBase; this one works wherever it sits: a click on an item without sub-items
+    /// dismisses the drop-downs around it, a press on one with sub-items opens them.
+    /// </summary>
     public class MenuItem : System.Windows.Controls.MenuItem
     {
+        static MenuItem()
+        {
+            EventManager.RegisterClassHandler(typeof(MenuItem), PopupService.DismissPopupEvent, new DismissPopupEventHandler(OnDismissPopup));
+        }
+
+        protected override void OnClick()
+        {
+            base.OnClick();
+            if (!HasItems) PopupService.RaiseDismissPopupEvent(this, DismissPopupMode.Always, DismissPopupReason.Undefined);
+        }
+
+        protected override void OnMouseLeftButtonDown(MouseButtonEventArgs e)
+        {
+            base.OnMouseLeftButtonDown(e);
+            if (HasItems) SetCurrentValue(IsSubmenuOpenProperty, true);
+        }
+
+        // A submenu closes with the drop-downs around the item clicked in it; the event goes on outwards.
+        private static void OnDismissPopup(object sender, DismissPopupEventArgs e)
+        {
+            if (e.DismissMode == DismissPopupMode.Always) ((MenuItem)sender).SetCurrentValue(IsSubmenuOpenProperty, false);
+        }
     }
 
     /// <summary>The ribbon; the library looks for it among an element's ancestors.</summary>

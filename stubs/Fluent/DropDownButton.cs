@@ -15,8 +15,8 @@ using Fluent.Automation.Peers;
 namespace Fluent
 {
     /// <summary>
-    /// Button that shows its items in the template's popup (PART_Popup) while IsDropDownOpen is true. A press on it
-    /// toggles the drop-down; a DismissPopup event from inside closes it.
+    /// Button that shows its items in the template's popup (PART_Popup) while IsDropDownOpen is true. A click on it
+    /// opens the drop-down, a press outside the popup closes it, and so does a DismissPopup event from inside.
     /// </summary>
     public class DropDownButton : HeaderedItemsControl
     {
@@ -40,6 +40,8 @@ namespace Fluent
             set => SetValue(IsDropDownOpenProperty, value);
         }
 
+        private bool openOnRelease;
+
         /// <summary>The template's PART_Popup, null when the template has none.</summary>
         public Popup DropDownPopup { get; private set; }
 
@@ -51,13 +53,39 @@ namespace Fluent
             DropDownPopup?.SetBinding(Popup.IsOpenProperty, new Binding(nameof(IsDropDownOpen)) { Source = this, Mode = BindingMode.TwoWay });
         }
 
+        // Seen on the way down to the open popup (StaysOpen false), which closes itself on a press outside it: a press
+        // that closes the drop-down must not open it again on its release.
+        protected override void OnPreviewMouseLeftButtonDown(MouseButtonEventArgs e)
+        {
+            base.OnPreviewMouseLeftButtonDown(e);
+            openOnRelease = !IsDropDownOpen;
+        }
+
+        // A press on the closed button is held until its release, so the popup opens after it and keeps the capture. A
+        // press on the open button closes it where the popup did not (it had lost the capture); presses that come routed
+        // from the popup, from its items or from outside it, are not this control's own.
         protected override void OnMouseLeftButtonDown(MouseButtonEventArgs e)
         {
             base.OnMouseLeftButtonDown(e);
-            // Presses inside the open popup belong to its items; a press outside it that closed it (StaysOpen false)
-            // comes routed from the popup too, not from this control's own visual tree, and is done with.
-            if (DropDownPopup?.Child?.IsMouseOver == true || (e.OriginalSource is Visual source && !IsAncestorOf(source))) return;
-            SetCurrentValue(IsDropDownOpenProperty, !IsDropDownOpen);
+            if (openOnRelease) e.Handled = CaptureMouse();
+            else if (e.OriginalSource is Visual source && IsAncestorOf(source))
+            {
+                SetCurrentValue(IsDropDownOpenProperty, false);
+                e.Handled = true;
+            }
+        }
+
+        protected override void OnMouseLeftButtonUp(MouseButtonEventArgs e)
+        {
+            base.OnMouseLeftButtonUp(e);
+            if (!IsMouseCaptured) return;
+            ReleaseMouseCapture();
+            var position = e.GetPosition(this);
+            if (position.X >= 0 && position.Y >= 0 && position.X < ActualWidth && position.Y < ActualHeight)
+            {
+                SetCurrentValue(IsDropDownOpenProperty, true);
+            }
+
             e.Handled = true;
         }
 
@@ -75,7 +103,7 @@ namespace Fluent
     }
 
     /// <summary>
-    /// Drop-down button in two halves: the template's PART_Button raises Click, a press anywhere else toggles the
+    /// Drop-down button in two halves: the template's PART_Button raises Click, a click anywhere else opens the
     /// drop-down (the button half handles its own presses).
     /// </summary>
     public class SplitButton : DropDownButton
