@@ -5,30 +5,6 @@ using System.Windows.Input;
 
 namespace Prism.Commands
 {
-    /// <summary>Command that runs an action, when the optional condition allows it.</summary>
-    public class DelegateCommand : ICommand
-    {
-        private readonly Action execute;
-        private readonly Func<bool> canExecute;
-
-        public DelegateCommand(Action execute, Func<bool> canExecute = null)
-        {
-            this.execute = execute;
-            this.canExecute = canExecute;
-        }
-
-        /// <summary>Raised whenever WPF asks for commands to be re-evaluated.</summary>
-        public event EventHandler CanExecuteChanged
-        {
-            add => CommandManager.RequerySuggested += value;
-            remove => CommandManager.RequerySuggested -= value;
-        }
-
-        public bool CanExecute(object parameter) => canExecute?.Invoke() ?? true;
-
-        public void Execute(object parameter) => execute();
-    }
-
     /// <summary>Command that runs an action on its parameter, when the optional condition allows it.</summary>
     public class DelegateCommand<T> : ICommand
     {
@@ -51,5 +27,14 @@ namespace Prism.Commands
         public bool CanExecute(object parameter) => canExecute?.Invoke((T)parameter) ?? true;
 
         public void Execute(object parameter) => execute((T)parameter);
+    }
+
+    /// <summary>Command that runs an action, when the optional condition allows it; it takes no parameter.</summary>
+    public class DelegateCommand : DelegateCommand<object>
+    {
+        public DelegateCommand(Action execute, Func<bool> canExecute = null)
+            : base(parameter => execute(), canExecute == null ? (Func<object, bool>)null : parameter => canExecute())
+        {
+        }
     }
 }
