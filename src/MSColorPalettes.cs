@@ -532,10 +532,10 @@ namespace QuareFen.Wpf.Controls
             }
             else if (currentPalette == null)
             {
-                // A color that no palette holds becomes a recent color. Passing null clears the
-                // selection in every palette.
+                // A color that no palette holds becomes a recent color, selected in the recent
+                // row. The selection is cleared in every other palette.
                 this.AddNewCustomColor(SelectedColor);
-                this.ClearSelectionFromOtherPallettes(currentPalette);
+                this.ClearSelectionFromOtherPallettes(this.RecentCustomColorsPalette);
             }
             else if (currentPalette == this.RecentCustomColorsPalette)
             {

@@ -378,8 +378,8 @@ namespace QuareFen.Wpf.Controls
         }
 
         /// <summary>
-        /// Only horizontal strips are moved. Int32.MaxValue is clamped by the ScrollViewer to the
-        /// largest offset, which puts the strip at its far end.
+        /// Only horizontal strips are moved. Offset 0 puts the strip at its start, so the first
+        /// tabs show.
         /// </summary>
         private void ScrollTabStripToStartBound()
         {
@@ -387,7 +387,7 @@ namespace QuareFen.Wpf.Controls
             {
                 if ((this.TabStripPlacement == Dock.Top) || (this.TabStripPlacement == Dock.Bottom))
                 {
-                    Action scroll = new Action(() => this.ScrollViewer.ScrollToHorizontalOffset(Int32.MaxValue));
+                    Action scroll = new Action(() => this.ScrollViewer.ScrollToHorizontalOffset(0));
                     // Two dispatcher hops and SystemIdle priority delay the scroll until all
                     // pending layout and rendering work has run, so the extent is final.
                     this.Dispatcher.BeginInvoke(new Action(() =>
@@ -414,6 +414,12 @@ namespace QuareFen.Wpf.Controls
             if (adjustment < 0)
             {
                 adjustment = -this.CoerceScrollBack(-adjustment);
+            }
+
+            // Without the header panel there is no strip to slide, so nothing is scrolled.
+            if (this.TabStrip is null)
+            {
+                return;
             }
              
            if (this.IsPanelHorizontal)

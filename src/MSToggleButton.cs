@@ -59,6 +59,17 @@ namespace QuareFen.Wpf.Controls
 
         #endregion
 
+        #region Constructors
+
+        public MSToggleButton()
+        {
+            // The base state logic runs on an enabled change too, and knows no checked-disabled
+            // look, so the states are set again after it.
+            IsEnabledChanged += (sender, e) => UpdateVisualStates();
+        }
+
+        #endregion
+
         #region Public properties
 
         /// <summary> Gets or sets corner radius. </summary>

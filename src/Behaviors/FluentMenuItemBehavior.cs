@@ -1,5 +1,7 @@
+using System;
 using System.Windows;
 using System.Windows.Input;
+using System.Windows.Threading;
 using Fluent;
 
 namespace QuareFen.Wpf.Controls.Behaviors
@@ -23,13 +25,18 @@ namespace QuareFen.Wpf.Controls.Behaviors
         }
 
         /// <summary>
-        /// Subscribes on every change, whatever the new value, and never unsubscribes.
+        /// Subscribes while the value is true and unsubscribes when it turns false; the handler is
+        /// attached at most once.
         /// </summary>
         private static void OnOpenSubMenuOnEnterChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
         {
             if (d is MenuItem fluentMenuItem)
             {
-                fluentMenuItem.PreviewKeyDown += FluentMenuItem_PreviewKeyDown;
+                fluentMenuItem.PreviewKeyDown -= FluentMenuItem_PreviewKeyDown;
+                if ((bool)e.NewValue)
+                {
+                    fluentMenuItem.PreviewKeyDown += FluentMenuItem_PreviewKeyDown;
+                }
             }
         }
 
@@ -44,9 +51,9 @@ namespace QuareFen.Wpf.Controls.Behaviors
                                                   !fluentMenuItem.IsSubmenuOpen)
             {
                 fluentMenuItem.IsSubmenuOpen = true;
-                // Focus is moved after the submenu is opened, because a closed submenu's
-                // containers are not visible.
-                FocusFirstVisibleUIElementInSubMenu(fluentMenuItem);
+                // Focus is moved once the opened submenu has been laid out, because before that
+                // its containers are not generated or not visible.
+                fluentMenuItem.Dispatcher.BeginInvoke(new Action(() => FocusFirstVisibleUIElementInSubMenu(fluentMenuItem)), DispatcherPriority.Loaded);
                 
                 // Marked handled so the Enter key does not also run the item's default action.
                 e.Handled = true;

@@ -96,10 +96,10 @@ namespace QuareFen.Wpf.Controls.Behaviors
                         Application.Current.Dispatcher.InvokeAsync(() => { Mouse.Capture(thumb); });
                     }
 
-                    // Maximum 100 over width 200 gives 0.5 per pixel, so X 50 gives 25, which is
-                    // then clamped to Minimum..Maximum.
-                    var ratio = (slider.Maximum) / (sliderLength);
-                    var newValue = System.Math.Min(System.Math.Max(slider.Minimum, ratio * coordinate), slider.Maximum);
+                    // Range 50..100 over width 200 gives 0.25 per pixel, so X 50 gives 50 + 12.5,
+                    // which is then clamped to Minimum..Maximum.
+                    var ratio = (slider.Maximum - slider.Minimum) / (sliderLength);
+                    var newValue = System.Math.Min(System.Math.Max(slider.Minimum, slider.Minimum + ratio * coordinate), slider.Maximum);
                     slider.Value = newValue;
                     e.Handled = true;
                 }

@@ -252,11 +252,15 @@ namespace QuareFen.Wpf.Controls.Callouts
 
         /// <summary>
         /// Returns an open path from one base corner through the tip to the other, in container
-        /// coordinates.
+        /// coordinates. A template without PART_Container gets an empty geometry, so no arrow.
         /// </summary>
         protected virtual Geometry GetArrowGeometry()
         {
             var geometry = new PathGeometry();
+            if (container == null)
+            {
+                return geometry;
+            }
 
             double width = container.ActualWidth,
                 height = container.ActualHeight;

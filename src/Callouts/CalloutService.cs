@@ -35,6 +35,12 @@ namespace QuareFen.Wpf.Controls.Callouts
 
         public Task TryShowPopup()
         {
+            // Nothing is shown until a PreparePopup call has succeeded.
+            if (pendingPopup == null)
+            {
+                return Task.CompletedTask;
+            }
+
             pendingPopup.IsOpen = true;
             // The pending popup is kept, so a second call reopens the same instance.
             activePopups.Add(pendingPopup);

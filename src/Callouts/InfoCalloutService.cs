@@ -94,6 +94,13 @@ namespace QuareFen.Wpf.Controls.Callouts
 
 		public void CloseAll()
 		{
+			// A popup still waiting for its window to be restored was never opened and raises no
+			// Closed, so its slot is freed here.
+			if (activePopup != null && !activePopup.IsOpen)
+			{
+				activePopup = null;
+			}
+
 			// Closing raises Closed, which frees the slot and may open the next pending popup.
 			if (activePopup != null)
 			{
@@ -146,9 +153,9 @@ namespace QuareFen.Wpf.Controls.Callouts
 					EventHandler stateChangedHandler = null;
 					stateChangedHandler = (sender, e) =>
 					{
-						// The handler stays attached if the popup was cleared in the meantime, but
-						// then does nothing.
-						if (activePopup == null) return;
+						// The handler stays attached if the popup was cleared or replaced in the
+						// meantime, but then does nothing.
+						if (activePopup != calloutPopup) return;
 						if (sender is Window owner && owner.WindowState != WindowState.Minimized)
 						{
 							// One-shot: detached before opening so later state changes cannot open
@@ -160,6 +167,11 @@ namespace QuareFen.Wpf.Controls.Callouts
 						}
 					};
 					placementWindow.StateChanged += stateChangedHandler;
+					// A window closed while minimized is never restored, so the slot is freed with it.
+					placementWindow.Closed += (sender, e) =>
+					{
+						if (activePopup == calloutPopup) activePopup = null;
+					};
 				}
 			}
 		}

@@ -56,9 +56,8 @@ namespace QuareFen.Wpf.Controls.MenuItems
 		protected override DependencyObject GetContainerForItemOverride()
 		{
 			Fluent.MenuItem menuItem = new Fluent.MenuItem();
-			// Generated containers always get the submenu behavior but never the dropdown-closing
-			// one, whatever the property says.
-			Interaction.GetBehaviors(menuItem).Add(new OpenSubMenuItemBehavior());
+			// Generated containers get the same behaviors as items added directly.
+			AddBehaviorsIfNeeded(menuItem);
 			return menuItem;
 		}
 

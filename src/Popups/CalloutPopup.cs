@@ -95,8 +95,9 @@ namespace QuareFen.Wpf.Controls.Popups
 
         public void InitializeCallout()
         {
-            this.CreateCallout();
+            this.Callout = this.CreateCallout();
             this.ConfigureCallout();
+            base.Child = this.Callout;
         }
 
         /// <summary>

@@ -802,7 +802,7 @@ namespace QuareFen.Wpf.Controls.Popups
 
         /// <summary>
         /// This must match the indices handled in GetPointCombination for the same placement and
-        /// flags. Custom yields 0, so the search loop does not run.
+        /// flags. Custom yields the one pairing GetPointCombination gives it, as for Absolute.
         /// </summary>
         private int GetNumberOfCombinations(PlacementMode placement)
         {
@@ -846,7 +846,7 @@ namespace QuareFen.Wpf.Controls.Popups
                     return 4;
 
                 case PlacementMode.Custom:
-                    return 0;
+                    return 1;
 
                 default:
                     return 1;
@@ -955,6 +955,19 @@ namespace QuareFen.Wpf.Controls.Popups
                         {
                             return new PointCombination(InterestPoint.BottomRight, InterestPoint.TopRight, PlacementMode.Bottom);
                         }
+                        else if (!UseLegacyOppositePlacementOnly)
+                        {
+                            // try left and right, too (may be adjusted later, see SetChildOnScreen)
+                            axis = PopupPrimaryAxis.Vertical;
+                            if (i == 2)
+                            {
+                                return new PointCombination(InterestPoint.TopLeft, InterestPoint.TopRight, PlacementMode.Left);
+                            }
+                            else if (i == 3)
+                            {
+                                return new PointCombination(InterestPoint.TopRight, InterestPoint.TopLeft, PlacementMode.Right);
+                            }
+                        }
                     }
                     else
                     {
@@ -965,6 +978,19 @@ namespace QuareFen.Wpf.Controls.Popups
                         else if (i == 1)
                         {
                             return new PointCombination(InterestPoint.BottomLeft, InterestPoint.TopLeft, PlacementMode.Bottom);
+                        }
+                        else if (!UseLegacyOppositePlacementOnly)
+                        {
+                            // try right and left, too (may be adjusted later, see SetChildOnScreen)
+                            axis = PopupPrimaryAxis.Vertical;
+                            if (i == 2)
+                            {
+                                return new PointCombination(InterestPoint.TopRight, InterestPoint.TopLeft, PlacementMode.Right);
+                            }
+                            else
+                            {
+                                return new PointCombination(InterestPoint.TopLeft, InterestPoint.TopRight, PlacementMode.Left);
+                            }
                         }
                     }
                     break;
@@ -1762,11 +1788,11 @@ namespace QuareFen.Wpf.Controls.Popups
 
         /// <summary>
         /// Repositions only while the popup is open and its window is alive. Calls from other
-        /// threads are queued to this dispatcher and check these conditions again when they run.
+        /// threads are queued to this dispatcher at once and check these conditions when they run.
         /// </summary>
         public void Reposition()
         {
-            if (IsOpen && _secHelper.IsWindowAlive())
+            if (!CheckAccess() || (IsOpen && _secHelper.IsWindowAlive()))
             {
                 if (CheckAccess())
                 {

@@ -62,6 +62,10 @@ namespace QuareFen.Wpf.Controls.SideBars
             // panel is resized to the largest MinWidth.
             this.SelectionChanged += this.OnSelectionChanged;
             ((INotifyCollectionChanged)this.Items).CollectionChanged += this.CollectionChanged;
+            // Out of the tree the panel lets go of the window's and parent grid's resize events,
+            // and takes them up again when it is back.
+            this.Loaded += this.OnLoaded;
+            this.Unloaded += this.OnUnloaded;
         }
 
         #region Public Properties
@@ -87,7 +91,8 @@ namespace QuareFen.Wpf.Controls.SideBars
             base.OnApplyTemplate();
 
             // The window and parent grid are looked up here, and their SizeChanged events drive
-            // the automatic shrinking.
+            // the automatic shrinking. A reapplied template first unhooks the earlier ones.
+            this.UnhookResizeEvents();
             window = this.ParentOfType<Window>();
             if (window != null)
             {
@@ -120,10 +125,15 @@ namespace QuareFen.Wpf.Controls.SideBars
 
             rootGrid = this.GetTemplateChild("templateRoot") as Grid;
 
-            // Only an expanded panel is given an initial width here.
+            // An expanded panel is given its initial width here, and a collapsed one its closed
+            // column.
             if (!Collapsed)
             {
                 SetWidthToBiggestMinWidth();
+            }
+            else if (rootGrid != null)
+            {
+                Collapse(rootGrid.ColumnDefinitions[contentColumn]);
             }
         }
 
@@ -163,6 +173,39 @@ namespace QuareFen.Wpf.Controls.SideBars
                 bool shouldCollapse = (bool)e.NewValue;
 
                 sideTabControl.CollapseOrExpand(sideTabControl.rootGrid.ColumnDefinitions[sideTabControl.contentColumn], shouldCollapse);
+            }
+        }
+
+        private void OnLoaded(object sender, RoutedEventArgs e)
+        {
+            // Unhooked first, so the hooks made by OnApplyTemplate are not doubled.
+            this.UnhookResizeEvents();
+            if (window != null)
+            {
+                window.SizeChanged += Window_SizeChanged;
+            }
+
+            if (parentGrid != null)
+            {
+                parentGrid.SizeChanged += OnGridWidthChanged;
+            }
+        }
+
+        private void OnUnloaded(object sender, RoutedEventArgs e)
+        {
+            this.UnhookResizeEvents();
+        }
+
+        private void UnhookResizeEvents()
+        {
+            if (window != null)
+            {
+                window.SizeChanged -= Window_SizeChanged;
+            }
+
+            if (parentGrid != null)
+            {
+                parentGrid.SizeChanged -= OnGridWidthChanged;
             }
         }
 
@@ -217,7 +260,7 @@ namespace QuareFen.Wpf.Controls.SideBars
                 // panel whose button was not clicked, and nothing changes if both were clicked.
                 // The flags are then cleared so this affects only one resize.
                 double appliedDelta = this.collapseButtonClicked || otherTabControl.collapseButtonClicked ? difference :  difference / 2;
-                if (!collapseButtonClicked && !otherTabControl.collapseButtonClicked)
+                if (!collapseButtonClicked)
                 {
                     SetContentColumnWidth(appliedDelta, this.rootGrid, this);
                 }
@@ -333,14 +376,15 @@ namespace QuareFen.Wpf.Controls.SideBars
 
         private void Expand(ColumnDefinition columnDefinition)
         {
-            // Reselected at once, while the width is set later through the dispatcher.
+            // Reselected at once, while the width is set later through the dispatcher. With no
+            // positive MinWidth the column becomes Auto, sized by its content.
             this.SelectedIndex = lastSelecteIndex;
 
             this.Dispatcher.InvokeAsync(() =>
             {
                 var biggestMinWidth = this.FindBiggestMinWidth();
 
-                columnDefinition.Width = new GridLength(biggestMinWidth);
+                columnDefinition.Width = biggestMinWidth > 0 ? new GridLength(biggestMinWidth) : new GridLength(0, GridUnitType.Auto);
             });
         }
 

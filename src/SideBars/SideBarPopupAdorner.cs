@@ -48,9 +48,9 @@ namespace QuareFen.Wpf.Controls.SideBars
 
         protected override Size MeasureOverride(Size constraint)
         {
-            // The adorned element must be a FrameworkElement. The height always follows the
-            // element's ActualHeight.
-            Size newSize = new Size(constraint.Height, (this.AdornedElement as FrameworkElement).ActualHeight);
+            // The adorned element must be a FrameworkElement. The width is the available width;
+            // the height always follows the element's ActualHeight.
+            Size newSize = new Size(constraint.Width, (this.AdornedElement as FrameworkElement).ActualHeight);
             return newSize;
         }
 
