@@ -945,6 +945,12 @@ namespace QuareFen.Wpf.Controls.Popups
 
                 case PlacementMode.Top:
                     axis = PopupPrimaryAxis.Horizontal;
+                    // the cross-axis candidates right and left are the same as for Bottom
+                    if (i >= 2 && !UseLegacyOppositePlacementOnly)
+                    {
+                        return GetPointCombination(PlacementMode.Bottom, i, out axis, dropOpposite);
+                    }
+
                     if (useMenuDropAlignment)
                     {
                         if (i == 0)
@@ -954,19 +960,6 @@ namespace QuareFen.Wpf.Controls.Popups
                         else if (i == 1)
                         {
                             return new PointCombination(InterestPoint.BottomRight, InterestPoint.TopRight, PlacementMode.Bottom);
-                        }
-                        else if (!UseLegacyOppositePlacementOnly)
-                        {
-                            // try left and right, too (may be adjusted later, see SetChildOnScreen)
-                            axis = PopupPrimaryAxis.Vertical;
-                            if (i == 2)
-                            {
-                                return new PointCombination(InterestPoint.TopLeft, InterestPoint.TopRight, PlacementMode.Left);
-                            }
-                            else if (i == 3)
-                            {
-                                return new PointCombination(InterestPoint.TopRight, InterestPoint.TopLeft, PlacementMode.Right);
-                            }
                         }
                     }
                     else
@@ -978,19 +971,6 @@ namespace QuareFen.Wpf.Controls.Popups
                         else if (i == 1)
                         {
                             return new PointCombination(InterestPoint.BottomLeft, InterestPoint.TopLeft, PlacementMode.Bottom);
-                        }
-                        else if (!UseLegacyOppositePlacementOnly)
-                        {
-                            // try right and left, too (may be adjusted later, see SetChildOnScreen)
-                            axis = PopupPrimaryAxis.Vertical;
-                            if (i == 2)
-                            {
-                                return new PointCombination(InterestPoint.TopRight, InterestPoint.TopLeft, PlacementMode.Right);
-                            }
-                            else
-                            {
-                                return new PointCombination(InterestPoint.TopLeft, InterestPoint.TopRight, PlacementMode.Left);
-                            }
                         }
                     }
                     break;
