@@ -55,7 +55,7 @@ namespace QuareFen.Wpf.Controls
             "SelectedItem",
             typeof(object),
             typeof(MSColorPalettes),
-            new PropertyMetadata(null, new PropertyChangedCallback(OnSelectedItemPropertyChnaged)));
+            new PropertyMetadata(null, new PropertyChangedCallback(OnSelectedItemPropertyChanged)));
 
         public static readonly DependencyProperty CommandProperty = DependencyProperty.Register(
            "Command",
@@ -423,7 +423,7 @@ namespace QuareFen.Wpf.Controls
         /// Holds colors chosen before the template is applied. Non-null only while
         /// IsRecentCustomColorsActive is true.
         /// </summary>
-        private ObservableCollection<Color> pendinRecentCustomColors;
+        private ObservableCollection<Color> pendingRecentCustomColors;
 
         #endregion Private Fields
 
@@ -535,7 +535,7 @@ namespace QuareFen.Wpf.Controls
                 // A color that no palette holds becomes a recent color, selected in the recent
                 // row. The selection is cleared in every other palette.
                 this.AddNewCustomColor(SelectedColor);
-                this.ClearSelectionFromOtherPallettes(this.RecentCustomColorsPalette);
+                this.ClearSelectionFromOtherPalettes(this.RecentCustomColorsPalette);
             }
             else if (currentPalette == this.RecentCustomColorsPalette)
             {
@@ -564,7 +564,7 @@ namespace QuareFen.Wpf.Controls
                 if (!color.HasValue || color.Value != SelectedColor)
                 {
                     SelectedItem = null;
-                    ClearSelectionFromOtherPallettes(RecentCustomColorsPalette);
+                    ClearSelectionFromOtherPalettes(RecentCustomColorsPalette);
                 }
             }
             if (RecentCustomColorsPalette != null)
@@ -609,7 +609,7 @@ namespace QuareFen.Wpf.Controls
             }
         }
 
-        private static void OnSelectedItemPropertyChnaged(DependencyObject d, DependencyPropertyChangedEventArgs e)
+        private static void OnSelectedItemPropertyChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
         {
             MSColorPalettes colorPalette = d as MSColorPalettes;
             if (colorPalette != null)
@@ -750,11 +750,11 @@ namespace QuareFen.Wpf.Controls
             // colors.
             if (isActive)
             {
-                colorPalette.pendinRecentCustomColors = new ObservableCollection<Color>();
+                colorPalette.pendingRecentCustomColors = new ObservableCollection<Color>();
             }
             else
             {
-                colorPalette.pendinRecentCustomColors = null;
+                colorPalette.pendingRecentCustomColors = null;
             }
 
             if (colorPalette != null)
@@ -1027,12 +1027,12 @@ namespace QuareFen.Wpf.Controls
             // list owned by this control.
             RecentCustomColorsPalette.ItemsSource = RecentCustomColorsItemsSource != null ? RecentCustomColorsItemsSource : new ObservableCollection<Color>();
 
-            if (pendinRecentCustomColors == null)
+            if (pendingRecentCustomColors == null)
             {
                 return;
             }
 
-            foreach (Color color in pendinRecentCustomColors)
+            foreach (Color color in pendingRecentCustomColors)
             {
                 MSColorPalette currentPalette = GetFirstPaletteContainingBusinessObject(color);
                 // A queued color already present in any palette, whether as an item or by color,
@@ -1086,7 +1086,7 @@ namespace QuareFen.Wpf.Controls
 
             // Null clears the selection in all four palettes, because the automatic color is not
             // an item of any of them.
-            this.ClearSelectionFromOtherPallettes(null);
+            this.ClearSelectionFromOtherPalettes(null);
             if (NoColorButtonClicked != null)
             {
                 NoColorButtonClicked(this, null);
@@ -1153,7 +1153,7 @@ namespace QuareFen.Wpf.Controls
             if (AutomaticColor == SelectedColor)
             {
                 HeaderContent.BorderBrush = autoColorBorderBrush;
-                this.ClearSelectionFromOtherPallettes(null);
+                this.ClearSelectionFromOtherPalettes(null);
             }
             else
             {
@@ -1167,7 +1167,7 @@ namespace QuareFen.Wpf.Controls
             if (colorPaletteView != null)
             {
                 colorPaletteView.SelectedItem = SelectedItem;
-                this.ClearSelectionFromOtherPallettes(colorPaletteView);
+                this.ClearSelectionFromOtherPalettes(colorPaletteView);
             }
         }
 
@@ -1261,7 +1261,7 @@ namespace QuareFen.Wpf.Controls
             return false;
         }
 
-        private void ClearSelectionFromOtherPallettes(MSColorPalette currentPalette)
+        private void ClearSelectionFromOtherPalettes(MSColorPalette currentPalette)
         {
             // Clears the selection in every palette except currentPalette; null clears all of
             // them. The standard, main and theme palettes are required here; only the recent one
@@ -1343,10 +1343,10 @@ namespace QuareFen.Wpf.Controls
         private void AddPendingCustomColor()
         {
             // Queues the current color for the recent row. Does nothing while
-            // pendinRecentCustomColors is null, that is, while the recent row is inactive.
-            if (pendinRecentCustomColors != null && !pendinRecentCustomColors.Contains(SelectedColor))
+            // pendingRecentCustomColors is null, that is, while the recent row is inactive.
+            if (pendingRecentCustomColors != null && !pendingRecentCustomColors.Contains(SelectedColor))
             {
-                pendinRecentCustomColors.Add(SelectedColor);
+                pendingRecentCustomColors.Add(SelectedColor);
             }
         }
 
@@ -1357,7 +1357,7 @@ namespace QuareFen.Wpf.Controls
             // through OnSelectedItemChanged. As a result the command and ItemClicked both see the
             // new color.
             MSColorPalette paletteView = (e.OriginalSource as MSColorPaletteItem).ColorPaletteControl;
-            this.ClearSelectionFromOtherPallettes(paletteView);
+            this.ClearSelectionFromOtherPalettes(paletteView);
 
             if (paletteView != null)
             {

@@ -16,10 +16,10 @@ namespace QuareFen.Wpf.Controls
         {
             // The owner is kept with its concrete type so that the template parts exposed
             // internally by MSSplitButton can be reached.
-            SplitButtonOnwer = owner;
+            SplitButtonOwner = owner;
         }
 
-        private MSSplitButton SplitButtonOnwer { get; }
+        private MSSplitButton SplitButtonOwner { get; }
 
         /// <summary>
         /// Exposes the button part and the drop-down border as two separate automation children.
@@ -29,17 +29,17 @@ namespace QuareFen.Wpf.Controls
         {
             var children = new List<AutomationPeer>();
 
-            if (SplitButtonOnwer.ButtonPart != null)
+            if (SplitButtonOwner.ButtonPart != null)
             {
-                var peer = CreatePeerForElement(SplitButtonOnwer.ButtonPart);
+                var peer = CreatePeerForElement(SplitButtonOwner.ButtonPart);
                 children.Add(peer);
             }
 
-            if (SplitButtonOnwer.DropDownButtonBorder != null)
+            if (SplitButtonOwner.DropDownButtonBorder != null)
             {
                 // The border is a plain Border with no peer of its own, so a generic
                 // FrameworkElement peer is created for it.
-                var peer = new FrameworkElementAutomationPeer(SplitButtonOnwer.DropDownButtonBorder);
+                var peer = new FrameworkElementAutomationPeer(SplitButtonOwner.DropDownButtonBorder);
                 children.Add(peer);
             }
 

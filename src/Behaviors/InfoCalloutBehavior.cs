@@ -68,8 +68,8 @@ namespace QuareFen.Wpf.Controls.Behaviors
         protected override bool CanShowPopup()
         {
             bool canShow = false;
-            var currentAppVerion = ApplicationUtils.GetCurrentApplicationVersion();
-            if (currentAppVerion.Major == TargetMajorVersion && currentAppVerion.Minor == TargetMinorVersion)
+            var currentAppVersion = ApplicationUtils.GetCurrentApplicationVersion();
+            if (currentAppVersion.Major == TargetMajorVersion && currentAppVersion.Minor == TargetMinorVersion)
             {
                 // we're in the desired version
                 canShow = true;

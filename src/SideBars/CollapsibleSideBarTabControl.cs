@@ -42,7 +42,7 @@ namespace QuareFen.Wpf.Controls.SideBars
         /// <summary>
         /// Tab to reselect on expand; starts at the first tab.
         /// </summary>
-        private int lastSelecteIndex { get; set; }
+        private int lastSelectedIndex { get; set; }
 
 
         /// <summary>
@@ -54,7 +54,7 @@ namespace QuareFen.Wpf.Controls.SideBars
 
         public CollapsibleSideBarTabControl() : base()
         {
-            this.lastSelecteIndex = 0;
+            this.lastSelectedIndex = 0;
             // The command only collapses; expanding comes from clicking a tab or the collapse
             // button.
             this.CollapseCommand = new DelegateCommand(this.Collapse);
@@ -149,8 +149,8 @@ namespace QuareFen.Wpf.Controls.SideBars
             {
                 if (Collapsed)
                 {
-                    // Saved before Collapsed flips, because Expand reselects lastSelecteIndex.
-                    lastSelecteIndex = this.Items.IndexOf(selectedTabItem);
+                    // Saved before Collapsed flips, because Expand reselects lastSelectedIndex.
+                    lastSelectedIndex = this.Items.IndexOf(selectedTabItem);
                     Collapsed = false;
 
                 }
@@ -378,7 +378,7 @@ namespace QuareFen.Wpf.Controls.SideBars
         {
             // Reselected at once, while the width is set later through the dispatcher. With no
             // positive MinWidth the column becomes Auto, sized by its content.
-            this.SelectedIndex = lastSelecteIndex;
+            this.SelectedIndex = lastSelectedIndex;
 
             this.Dispatcher.InvokeAsync(() =>
             {
@@ -391,7 +391,7 @@ namespace QuareFen.Wpf.Controls.SideBars
         private void Collapse(ColumnDefinition columnDefinition)
         {
             // Only a real selection is remembered, so collapsing twice keeps the earlier tab.
-            this.lastSelecteIndex = this.SelectedIndex >= 0 ? this.SelectedIndex : lastSelecteIndex;
+            this.lastSelectedIndex = this.SelectedIndex >= 0 ? this.SelectedIndex : lastSelectedIndex;
             this.SelectedIndex = -1;
 
             columnDefinition.Width = new GridLength(0, GridUnitType.Pixel);
@@ -474,9 +474,9 @@ namespace QuareFen.Wpf.Controls.SideBars
             var transformMatrix = tabControl.TransformToAncestor(window);
             Point relativeLocation = transformMatrix.Transform(new Point(0, 0));
 
-            double windowsDifferece = this.FlowDirection == FlowDirection.LeftToRight ? relativeLocation.X : window.ActualWidth - (relativeLocation.X);
+            double offsetFromWindowEdge = this.FlowDirection == FlowDirection.LeftToRight ? relativeLocation.X : window.ActualWidth - (relativeLocation.X);
 
-            double sum = windowsDifferece + tabControl.ActualWidth + additionalWidth;
+            double sum = offsetFromWindowEdge + tabControl.ActualWidth + additionalWidth;
             difference = ((int)sum) - ((int)window.ActualWidth);
 
             return difference > 0;
