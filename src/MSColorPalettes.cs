@@ -418,7 +418,7 @@ namespace QuareFen.Wpf.Controls
         private System.Windows.Controls.Border recentCustomColorsBorder;
         private System.Windows.Controls.Border additionalContentBorder;
         private System.Windows.Media.Brush autoColorBorderBrush;
-        private object rectangleBorder;
+        private object headerBorderBrush;
         /// <summary>
         /// Holds colors chosen before the template is applied. Non-null only while
         /// IsRecentCustomColorsActive is true.
@@ -976,7 +976,7 @@ namespace QuareFen.Wpf.Controls
             {
                 // Captured from the same header as autoColorBorderBrush. HeaderContentClick
                 // restores it before changing the color.
-                rectangleBorder = HeaderContent.BorderBrush;
+                headerBorderBrush = HeaderContent.BorderBrush;
             }
         }
 
@@ -1060,8 +1060,8 @@ namespace QuareFen.Wpf.Controls
 
         private void SetAdditionalContentVisibility()
         {
-            bool visibility = AdditionalContent != null || AdditionalContentTemplate != null;
-            additionalContentBorder.Visibility = visibility ? Visibility.Visible : Visibility.Collapsed;
+            bool hasAdditionalContent = AdditionalContent != null || AdditionalContentTemplate != null;
+            additionalContentBorder.Visibility = hasAdditionalContent ? Visibility.Visible : Visibility.Collapsed;
         }
 
         private void BindPaletteViewEvents()
@@ -1075,7 +1075,7 @@ namespace QuareFen.Wpf.Controls
         private void HeaderContentClick(object sender, RoutedEventArgs e)
         {
             // Restore the header's old settings.
-            HeaderContent.BorderBrush = rectangleBorder as System.Windows.Media.Brush;
+            HeaderContent.BorderBrush = headerBorderBrush as System.Windows.Media.Brush;
             // Selects the automatic color. The command runs only when the color actually changes,
             // but NoColorButtonClicked is raised on every click.
             if (SelectedColor != AutomaticColor)
@@ -1247,9 +1247,9 @@ namespace QuareFen.Wpf.Controls
             // and business objects.
             if (palette != null && palette.ItemsSource != null)
             {
-                foreach (var col in palette.ItemsSource)
+                foreach (var item in palette.ItemsSource)
                 {
-                    Color? itemSourceColor = FindColorInBusinessItem(col);
+                    Color? itemSourceColor = FindColorInBusinessItem(item);
 
                     if (itemSourceColor.HasValue && itemSourceColor.Value == color)
                     {

@@ -429,16 +429,16 @@ namespace QuareFen.Wpf.Controls
                 // slide.
                 this.ScrollViewer.ScrollToHorizontalOffset(adjustment + this.ScrollViewer.HorizontalOffset);
            
-                double trTranslation = 0.0;
+                double currentTranslation = 0.0;
 
                 if (this.TabStrip.RenderTransform is object)
                 {
                     // A slide still running leaves a translation in place. Adding it continues the
                     // motion from where the strip is now, without snapping back first.
-                    trTranslation = this.TabStrip.RenderTransform.Transform(new Point()).X;
+                    currentTranslation = this.TabStrip.RenderTransform.Transform(new Point()).X;
                 }
 
-                adjustment = adjustment + trTranslation;
+                adjustment = adjustment + currentTranslation;
 
                 // The button states are refreshed when the animation finishes, because only then
                 // is the strip back at its rest position.
@@ -455,14 +455,14 @@ namespace QuareFen.Wpf.Controls
             {
                 this.ScrollViewer.ScrollToVerticalOffset(adjustment + this.ScrollViewer.VerticalOffset);
 
-                double trTranslation = 0.0;
+                double currentTranslation = 0.0;
 
                 if (this.TabStrip.RenderTransform is object)
                 {
-                    trTranslation = this.TabStrip.RenderTransform.Transform(new Point()).Y;
+                    currentTranslation = this.TabStrip.RenderTransform.Transform(new Point()).Y;
                 }
 
-                adjustment = adjustment + trTranslation;
+                adjustment = adjustment + currentTranslation;
 
                 AnimationExtensions.Create()
                     .Animate(this.TabStrip)
@@ -586,11 +586,11 @@ namespace QuareFen.Wpf.Controls
                             .SkipWhile(
                              item =>
                                 {
-                                    double itemLeftEdge = 0.0;
+                                    double itemTopEdge = 0.0;
 
                                     try
                                     {
-                                        itemLeftEdge =
+                                        itemTopEdge =
                                             item.TransformToVisual(this.TabStrip)
                                                 .Transform(new Point())
                                                 .Y;
@@ -604,7 +604,7 @@ namespace QuareFen.Wpf.Controls
                                     //    (in other words, its left edge is visible and entirely on viewport side)
                                     // (2) its left edge is not visible because it is located before the viewport left edge,
                                     //    but its right edge is visible because it is offsetted further than the viewport left edge 
-                                    return (itemLeftEdge >= this.ScrollViewer.VerticalOffset);
+                                    return (itemTopEdge >= this.ScrollViewer.VerticalOffset);
                                 }).FirstOrDefault();
                 }
 
@@ -700,11 +700,11 @@ namespace QuareFen.Wpf.Controls
                             .SkipWhile(
                              item =>
                                 {
-                                    double itemLeftEdge = 0.0;
+                                    double itemTopEdge = 0.0;
 
                                     try
                                     {
-                                        itemLeftEdge =
+                                        itemTopEdge =
                                             item.TransformToVisual(this.TabStrip)
                                                 .Transform(new Point())
                                                 .Y;
@@ -714,7 +714,7 @@ namespace QuareFen.Wpf.Controls
                                     }
 
                                     return
-                                        (itemLeftEdge + item.ActualHeight + this.TabStrip.Margin.Top + this.TabStrip.Margin.Bottom -
+                                        (itemTopEdge + item.ActualHeight + this.TabStrip.Margin.Top + this.TabStrip.Margin.Bottom -
                                          this.ScrollViewer.VerticalOffset - this.ScrollViewer.ViewportHeight) < 6;
                                 }).FirstOrDefault();                    
                 }

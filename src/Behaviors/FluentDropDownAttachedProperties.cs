@@ -203,12 +203,12 @@ namespace QuareFen.Wpf.Controls.Behaviors
                 // button is held and no mouse-up reaches the button.
                 dropDownButton.DropDownClosed += DropDownButton_DropDownClosed;
             }
-            else if (d is DropDownButton dropDownButton1)
+            else if (d is DropDownButton otherDropDownButton)
             {
-                dropDownButton1.PreviewMouseLeftButtonDown -= DropDownButton_PreviewMouseLeftButtonDown;
-                dropDownButton1.PreviewMouseLeftButtonUp -= DropDownButton_PreviewMouseLeftButtonUp;
+                otherDropDownButton.PreviewMouseLeftButtonDown -= DropDownButton_PreviewMouseLeftButtonDown;
+                otherDropDownButton.PreviewMouseLeftButtonUp -= DropDownButton_PreviewMouseLeftButtonUp;
 
-                dropDownButton1.DropDownClosed -= DropDownButton_DropDownClosed;
+                otherDropDownButton.DropDownClosed -= DropDownButton_DropDownClosed;
             }
         }
 

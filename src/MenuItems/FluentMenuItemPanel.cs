@@ -99,8 +99,8 @@ namespace QuareFen.Wpf.Controls.MenuItems
 			{
 				// Losing capture to a descendant keeps the menus open; losing it to nothing or to
 				// an outside element closes them.
-				bool flag = IsDescendant(fluentMenuItemPanel, Mouse.Captured as DependencyObject);
-				if (Mouse.Captured == null || !flag)
+				bool capturedByDescendant = IsDescendant(fluentMenuItemPanel, Mouse.Captured as DependencyObject);
+				if (Mouse.Captured == null || !capturedByDescendant)
 				{
 					fluentMenuItemPanel.ForceCloseAll();
 					e.Handled = true;

@@ -20,14 +20,14 @@ namespace QuareFen.Wpf.Controls.MenuItems
 
 		protected override void OnKeyDown(KeyEventArgs e)
 		{
-			bool flag = false;
+			bool focusMoved = false;
 			if (!e.Handled)
 			{
-				flag = KeyPressed(e.Key);
+				focusMoved = KeyPressed(e.Key);
 			}
 			// Only a focus move that succeeded marks the key handled; otherwise the base menu item
 			// handling runs.
-			if (flag)
+			if (focusMoved)
 			{
 				e.Handled = true;
 				CloseParentSubMenuIfNeeded(e.Key);

@@ -1346,7 +1346,7 @@ namespace QuareFen.Wpf.Controls.Popups
 
                 // The offset is converted to device pixels because the rectangle here is already
                 // in screen coordinates.
-                offset = _secHelper.GetTransformToDeviceMethodInfo().Transform(offset);
+                offset = _secHelper.GetTransformToDevice().Transform(offset);
                 rect.Offset(offset);
 
                 interestPoints = InterestPointsFromRect(rect);
@@ -1486,28 +1486,28 @@ namespace QuareFen.Wpf.Controls.Popups
                 // point decides work area versus full monitor for menus and tooltips.
                 screen = GetScreenBounds(placement, placementTargetInterestPoints[0]);
                 Rect intersection = Rect.Intersect(screen, offsetChild);
-                double intersectionArea2 = intersection != Rect.Empty ? intersection.Width * intersection.Height : 0;
+                double candidateIntersectionArea = intersection != Rect.Empty ? intersection.Width * intersection.Height : 0;
                 // A candidate replaces the best only if it shows more than Tolerance extra area,
                 // so on a tie the earlier index wins. The order in GetPointCombination is
                 // therefore the order of preference.
-                if (intersectionArea2 - intersectionArea > Tolerance)
+                if (candidateIntersectionArea - intersectionArea > Tolerance)
                 {
                     // intersectionArea starts at -1, so even a zero-area candidate passes the
                     // check above. A fully off-screen candidate is kept only in legacy mode or
                     // when it matches the current placement, which stops the popup jumping between
                     // sides while it is off-screen.
-                    if (UseLegacyOppositePlacementOnly || (intersectionArea2 > 0) || pc.Placement == CurrentPlacement)
+                    if (UseLegacyOppositePlacementOnly || (candidateIntersectionArea > 0) || pc.Placement == CurrentPlacement)
                     {
                         combinationIndex = i;
                         combinationTranslation = translation;
-                        intersectionArea = intersectionArea2;
+                        intersectionArea = candidateIntersectionArea;
                         combination = pc;
                         AnimateFromRight = animateFromRight;
                         AnimateFromBottom = animateFromBottom;
 
                         // This stops once the whole child is visible. For example, a 200x100 child
                         // has an area of 20000, and an intersection of 20000 ends the search.
-                        if (Math.Abs(intersectionArea2 - childArea) < Tolerance)
+                        if (Math.Abs(candidateIntersectionArea - childArea) < Tolerance)
                         {
                             break;
                         }
@@ -1533,7 +1533,7 @@ namespace QuareFen.Wpf.Controls.Popups
             }
 
             PopupSecurityHelperWrapper helper = _secHelper;
-            System.Windows.Media.Matrix matrix = helper.GetTransformToDeviceMethodInfo();
+            System.Windows.Media.Matrix matrix = helper.GetTransformToDevice();
             System.Windows.FrameworkElement element = _popupRoot.Value;
             // The child rectangle is rebuilt from the popup root's render size in device pixels,
             // so the nudge works on the real window size rather than on the child's interest
@@ -1581,11 +1581,11 @@ namespace QuareFen.Wpf.Controls.Popups
                 if ((Math.Abs(intersectionActual.Width - child.Width) > Tolerance) || (Math.Abs(intersectionActual.Height - child.Height) > Tolerance))
                 {
                     // check what ratio points top_right->top_left and bottom_right->bottom_left have
-                    Point a2 = placementTargetInterestPoints[0];
+                    Point targetTopLeft = placementTargetInterestPoints[0];
                     // va is the direction of the target's top edge. Its Y is near 0 when the
                     // target is not rotated. It becomes NaN when the top corners coincide, such as
                     // for a zero-width target, and that case also takes the x-clamp.
-                    Vector va = placementTargetInterestPoints[1] - a2;
+                    Vector va = placementTargetInterestPoints[1] - targetTopLeft;
                     va.Normalize();
 
                     bool isTransparent = IsTransparent;
@@ -1623,10 +1623,10 @@ namespace QuareFen.Wpf.Controls.Popups
                         }
                     }
 
-                    Point a3 = placementTargetInterestPoints[2];
+                    Point targetBottomLeft = placementTargetInterestPoints[2];
                     // vb runs from the target's bottom-left corner to its top-left corner, so its
                     // X is near 0 for an upright target.
-                    Vector vb = a2 - a3;
+                    Vector vb = targetTopLeft - targetBottomLeft;
                     vb.Normalize();
 
                     if (!isTransparent || double.IsNaN(vb.X) || Math.Abs(vb.X) < Tolerance)

@@ -283,10 +283,10 @@ namespace QuareFen.Wpf.Controls.SideBars
         private double GetRemainingColumnsWidth(Grid rootGrid)
         {
             var firstColumn = rootGrid.ColumnDefinitions.First();
-            var secondColumn = rootGrid.ColumnDefinitions.Last();
+            var lastColumn = rootGrid.ColumnDefinitions.Last();
             double remainingColumnsWidth =
                 firstColumn.ActualWidth +
-                secondColumn.ActualWidth;
+                lastColumn.ActualWidth;
 
             return remainingColumnsWidth;
         }

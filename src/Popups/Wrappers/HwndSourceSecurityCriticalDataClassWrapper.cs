@@ -27,9 +27,8 @@ namespace QuareFen.Wpf.Controls.Popups.Wrappers
 		/// </summary>
 		static HwndSourceSecurityCriticalDataClassWrapper()
 		{
-			Type type = typeof(System.Collections.Specialized.CollectionChangedEventManager).Assembly.GetType("MS.Internal.SecurityCriticalDataClass`1");
-			Type type2 = typeof(HwndSource);
-			ValuePropertyInfo = type.MakeGenericType(type2).GetProperty("Value", BindingFlags.Instance | BindingFlags.NonPublic);
+			Type wrapperType = typeof(System.Collections.Specialized.CollectionChangedEventManager).Assembly.GetType("MS.Internal.SecurityCriticalDataClass`1");
+			ValuePropertyInfo = wrapperType.MakeGenericType(typeof(HwndSource)).GetProperty("Value", BindingFlags.Instance | BindingFlags.NonPublic);
 		}
 	}
 }

@@ -28,9 +28,9 @@ namespace QuareFen.Wpf.Controls.Popups.Wrappers
 		/// </summary>
 		static PopupRootSecurityCriticalDataForSetWrapper()
 		{
-			Type type = typeof(CollectionChangedEventManager).Assembly.GetType("MS.Internal.SecurityCriticalDataForSet`1");
-			Type type2 = typeof(Popup).Assembly.GetType("System.Windows.Controls.Primitives.PopupRoot");
-			ValuePropertyInfo = type.MakeGenericType(type2).GetProperty("Value", BindingFlags.Instance | BindingFlags.NonPublic);
+			Type wrapperType = typeof(CollectionChangedEventManager).Assembly.GetType("MS.Internal.SecurityCriticalDataForSet`1");
+			Type popupRootType = typeof(Popup).Assembly.GetType("System.Windows.Controls.Primitives.PopupRoot");
+			ValuePropertyInfo = wrapperType.MakeGenericType(popupRootType).GetProperty("Value", BindingFlags.Instance | BindingFlags.NonPublic);
 		}
 	}
 }

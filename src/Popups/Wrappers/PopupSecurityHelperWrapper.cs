@@ -62,7 +62,7 @@ namespace QuareFen.Wpf.Controls.Popups.Wrappers
 			return Window?.IsDisposed == false;
 		}
 
-		public Matrix GetTransformToDeviceMethodInfo()
+		public Matrix GetTransformToDevice()
 		{
 			return (Matrix)getTransformToDeviceMethodInfo.Invoke(instance, null);
 		}
