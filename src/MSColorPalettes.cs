@@ -401,7 +401,7 @@ namespace QuareFen.Wpf.Controls
 
         public object SelectedItem
         {
-            get { return (object)GetValue(SelectedItemProperty); }
+            get { return GetValue(SelectedItemProperty); }
             set { SetValue(SelectedItemProperty, value); }
         }
 
@@ -418,7 +418,7 @@ namespace QuareFen.Wpf.Controls
         private System.Windows.Controls.Border recentCustomColorsBorder;
         private System.Windows.Controls.Border additionalContentBorder;
         private System.Windows.Media.Brush autoColorBorderBrush;
-        private object headerBorderBrush;
+        private System.Windows.Media.Brush headerBorderBrush;
         /// <summary>
         /// Holds colors chosen before the template is applied. Non-null only while
         /// IsRecentCustomColorsActive is true.
@@ -1075,7 +1075,7 @@ namespace QuareFen.Wpf.Controls
         private void HeaderContentClick(object sender, RoutedEventArgs e)
         {
             // Restore the header's old settings.
-            HeaderContent.BorderBrush = headerBorderBrush as System.Windows.Media.Brush;
+            HeaderContent.BorderBrush = headerBorderBrush;
             // Selects the automatic color. The command runs only when the color actually changes,
             // but NoColorButtonClicked is raised on every click.
             if (SelectedColor != AutomaticColor)

@@ -715,7 +715,7 @@ namespace QuareFen.Wpf.Controls
 
                                     return
                                         (itemTopEdge + item.ActualHeight + this.TabStrip.Margin.Top + this.TabStrip.Margin.Bottom -
-                                         this.ScrollViewer.VerticalOffset - this.ScrollViewer.ViewportHeight) < 6;
+                                         this.ScrollViewer.VerticalOffset - this.ScrollViewer.ViewportHeight) < PartiallyVisibleThreshold;
                                 }).FirstOrDefault();                    
                 }
 

@@ -30,7 +30,6 @@ namespace QuareFen.Wpf.Controls
         /// Raised only after a click that was not cancelled has changed the check state.
         /// </summary>
         public static readonly RoutedEvent ActivateEvent =
-            ActivateEvent =
             EventManager.RegisterRoutedEvent("Activate", RoutingStrategy.Bubble,
                                              typeof(EventHandler<RoutedEventArgs>),
                                              typeof(MSToggleButton));

@@ -28,11 +28,11 @@ namespace QuareFen.Wpf.Controls.Behaviors
 			// PasswordBox is not a TextBox, so each type needs its own branch.
 			if (d is TextBox)
 			{
-				(d as TextBox).CaretBrush = GetCaretBrush(d as TextBox);
+				(d as TextBox).CaretBrush = GetCaretBrush(d);
 			}
 			else if (d is PasswordBox)
 			{
-				(d as PasswordBox).CaretBrush = GetCaretBrush(d as PasswordBox);
+				(d as PasswordBox).CaretBrush = GetCaretBrush(d);
 			}
 		}
 	}

@@ -146,7 +146,7 @@ namespace QuareFen.Wpf.Controls.Callouts
 				{
 					calloutPopup.IsOpen = true;
 					calloutPopup.Closed += CalloutPopup_Closed;
-					PopupShown?.Invoke(activePopup, new InfoCalloutEventArgs { FeatureId = (calloutPopup as InfoCalloutPopup)?.PopupId });
+					PopupShown?.Invoke(activePopup, new InfoCalloutEventArgs { FeatureId = calloutPopup.PopupId });
 				}
 				else
 				{
@@ -163,7 +163,7 @@ namespace QuareFen.Wpf.Controls.Callouts
 							placementWindow.StateChanged -= stateChangedHandler;
 							calloutPopup.IsOpen = true;
 							calloutPopup.Closed += CalloutPopup_Closed;
-							PopupShown?.Invoke(activePopup, new InfoCalloutEventArgs { FeatureId = (calloutPopup as InfoCalloutPopup)?.PopupId });
+							PopupShown?.Invoke(activePopup, new InfoCalloutEventArgs { FeatureId = calloutPopup.PopupId });
 						}
 					};
 					placementWindow.StateChanged += stateChangedHandler;
@@ -225,22 +225,21 @@ namespace QuareFen.Wpf.Controls.Callouts
 			{
 				if (pendingPopup != null)
 				{
-					var popupData = pendingPopup;
-					var window = Window.GetWindow(popupData.PlacementTarget);
+					var window = Window.GetWindow(pendingPopup.PlacementTarget);
 
-					if (popupData.PlacementTarget.IsVisible && window?.IsActive == true)
+					if (pendingPopup.PlacementTarget.IsVisible && window?.IsActive == true)
 					{
-						result = popupData;
-						pendingPopups.Remove(popupData, popupData.Settings.Priority);
+						result = pendingPopup;
+						pendingPopups.Remove(pendingPopup, pendingPopup.Settings.Priority);
 						// Detaches the visibility and activation handlers so a shown popup does
 						// not keep re-triggering TryShowPopup.
-						popupData.CleanHooks();
+						pendingPopup.CleanHooks();
 						break;
 					}
 
-					if (!popupData.Settings.TrackPlacementTargetVisibility)
+					if (!pendingPopup.Settings.TrackPlacementTargetVisibility)
 					{
-						pendingPopups.Remove(popupData, popupData.Settings.Priority);
+						pendingPopups.Remove(pendingPopup, pendingPopup.Settings.Priority);
 					}
 				}
 			}

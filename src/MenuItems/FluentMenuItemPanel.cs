@@ -176,7 +176,7 @@ namespace QuareFen.Wpf.Controls.MenuItems
 				return;
 			}
 			DependencyObject focusScope = FocusManager.GetFocusScope(parent);
-			if (!(focusScope != null))
+			if (focusScope == null)
 			{
 				return;
 			}

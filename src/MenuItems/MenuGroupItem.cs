@@ -13,9 +13,8 @@ namespace QuareFen.Wpf.Controls.MenuItems
 	{
 		static MenuGroupItem()
 		{
-			Type typeFromHandle = typeof(MenuGroupItem);
 			KeyboardNavigation.DirectionalNavigationProperty.OverrideMetadata(typeof(MenuGroupItem), new FrameworkPropertyMetadata(KeyboardNavigationMode.Local));
-			UIElement.FocusableProperty.OverrideMetadata(typeFromHandle, new FrameworkPropertyMetadata(false));
+			UIElement.FocusableProperty.OverrideMetadata(typeof(MenuGroupItem), new FrameworkPropertyMetadata(false));
 		}
 
 		protected override void OnKeyDown(KeyEventArgs e)

@@ -686,7 +686,7 @@ namespace QuareFen.Wpf.Controls.Popups
 
                 // The device scale factors convert between DIPs and pixels. At 144 DPI, M11 and
                 // M22 are 1.5.
-                System.Windows.Media.Matrix matrix = (System.Windows.Media.Matrix)hwndSource.CompositionTarget.TransformToDevice;
+                System.Windows.Media.Matrix matrix = hwndSource.CompositionTarget.TransformToDevice;
                 scaleFactorX = matrix.M11;
                 scaleFactorY = matrix.M22;
             }
@@ -710,7 +710,7 @@ namespace QuareFen.Wpf.Controls.Popups
 
         protected virtual void Window_AutoResized(object sender, System.Windows.AutoResizedEventArgs e)
         {
-            if (_positionInfo == null) throw new NullReferenceException(new NullReferenceException().Message);
+            if (_positionInfo == null) throw new NullReferenceException();
             // refresh w/h
             if (e.Size != _positionInfo.ChildSize)
             {

@@ -36,7 +36,7 @@ namespace QuareFen.Wpf.Controls.Popups.Wrappers
 				object value = windowFieldInfo.GetValue(instance);
 				if (value != null)
 				{
-					result = new HwndSourceSecurityCriticalDataClassWrapper(value)?.Value;
+					result = new HwndSourceSecurityCriticalDataClassWrapper(value).Value;
 				}
 				return result;
 			}
